@@ -38,7 +38,7 @@ namespace LegacyRMDataSizeCalculate
             // connString supplies the host, and the named instance and catalog are fixed.
             connectionString = String.Format(@"Data Source={0}\PRITATRORMSERVER;Initial Catalog=RMServer;User Id=RMUser;Password=<password>;",connString);
             // The trailing separator is appended here, so callers pass the root without one.
-            R1xRepoRoot = r1xRepoRoot + @"\Repository\";
+            R1xRepoRoot = Environment.ExpandEnvironmentVariables(r1xRepoRoot) + @"\Repository\";
             ConvertDstRoot = convertDstRoot + @"\DBMigration\";
         }
 
