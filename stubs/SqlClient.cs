@@ -100,15 +100,7 @@ namespace System.Data.SqlClient
         public override int RecordsAffected { get { return reader.RecordsAffected; } }
 
         public override void Close() { reader.Close(); }
-        public override DataTable GetSchemaTable()
-        {
-            DataTable schema = reader.GetSchemaTable();
-            foreach (DataRow row in schema.Rows)
-            {
-                row[SchemaTableColumn.DataType] = GetFieldType((int)row[SchemaTableColumn.ColumnOrdinal]);
-            }
-            return schema;
-        }
+        public override DataTable GetSchemaTable() { return reader.GetSchemaTable(); }
         public override bool NextResult() { return reader.NextResult(); }
         public override bool Read() { return reader.Read(); }
         public override bool GetBoolean(int ordinal) { return reader.GetBoolean(ordinal); }
