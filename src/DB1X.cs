@@ -2,6 +2,7 @@ using System.Data.SqlClient;
 using System;
 using System.ServiceProcess;
 using System.IO;
+using System.Configuration;
 
 namespace LegacyRMDataSizeCalculate
 {
@@ -35,8 +36,10 @@ namespace LegacyRMDataSizeCalculate
 
         public void Init(string connString, string r1xRepoRoot,string convertDstRoot)
         {
-            // connString supplies the host, and the named instance and catalog are fixed.
-            connectionString = String.Format(@"Data Source={0}\PRITATRORMSERVER;Initial Catalog=RMServer;User Id=RMUser;Password=<password>;",connString);
+            // connString supplies the host, and the named instance and catalog are fixed; the login
+            // comes from the RM1XUser and RM1XPassword settings of the program's config file.
+            connectionString = String.Format(@"Data Source={0}\PRITATRORMSERVER;Initial Catalog=RMServer;User Id={1};Password={2};",connString,
+                ConfigurationManager.AppSettings["RM1XUser"], ConfigurationManager.AppSettings["RM1XPassword"]);
             // The trailing separator is appended here, so callers pass the root without one.
             R1xRepoRoot = Environment.ExpandEnvironmentVariables(r1xRepoRoot) + @"\Repository\";
             ConvertDstRoot = convertDstRoot + @"\DBMigration\";
