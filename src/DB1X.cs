@@ -42,7 +42,7 @@ namespace LegacyRMDataSizeCalculate
                 ConfigurationManager.AppSettings["RM1XUser"], ConfigurationManager.AppSettings["RM1XPassword"]);
             // The trailing separator is appended here, so callers pass the root without one.
             R1xRepoRoot = Environment.ExpandEnvironmentVariables(r1xRepoRoot) + @"\Repository\";
-            ConvertDstRoot = convertDstRoot + @"\DBMigration\";
+            ConvertDstRoot = Environment.ExpandEnvironmentVariables(convertDstRoot) + @"\DBMigration\";
         }
 
         public SqlConnection ConnectionOpen()
