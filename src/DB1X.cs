@@ -61,9 +61,18 @@ namespace LegacyRMDataSizeCalculate
             using (SqlCommand cmd = new SqlCommand(sql,Conn))
             {
                 // CloseConnection makes closing the reader also close its connection, so the
-                // caller owns both through the reader.
-                SqlDataReader rd = cmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
-                return rd;
+                // caller owns both through the reader; if the query fails, the connection is
+                // closed here.
+                try
+                {
+                    SqlDataReader rd = cmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+                    return rd;
+                }
+                catch
+                {
+                    Conn.Dispose();
+                    throw;
+                }
             }
         }
 
@@ -78,11 +87,13 @@ namespace LegacyRMDataSizeCalculate
                 try
                 {
 
-                    SqlDataReader rd = ExecuteReader(sql);
-                    while (rd.Read())
+                    using (SqlDataReader rd = ExecuteReader(sql))
                     {
-                        // If Server has several rows, the last row read wins.
-                        version = rd["ProductVersion"].ToString().Trim();
+                        while (rd.Read())
+                        {
+                            // If Server has several rows, the last row read wins.
+                            version = rd["ProductVersion"].ToString().Trim();
+                        }
                     }
                 }
                 catch (Exception e)
@@ -102,12 +113,14 @@ namespace LegacyRMDataSizeCalculate
             try
             {
                 string sql = @"select size from sysfiles";
-                SqlDataReader rd = ExecuteReader(sql);
-                while (rd.Read())
+                using (SqlDataReader rd = ExecuteReader(sql))
                 {
-                    // sysfiles reports size in 8 KB pages, so pages * 8 * 1024 gives bytes: 1280
-                    // pages become 10,485,760 bytes, which is 10 MB.
-                    totalSize += long.Parse(rd["size"].ToString()) * 8 * 1024;
+                    while (rd.Read())
+                    {
+                        // sysfiles reports size in 8 KB pages, so pages * 8 * 1024 gives bytes: 1280
+                        // pages become 10,485,760 bytes, which is 10 MB.
+                        totalSize += long.Parse(rd["size"].ToString()) * 8 * 1024;
+                    }
                 }
                 // Init must run first to set R1xRepoRoot. A missing repository folder adds
                 // nothing.
@@ -151,12 +164,14 @@ namespace LegacyRMDataSizeCalculate
   WHERE JobStatus = 0 OR JobStatus = 1 OR JobStatus = 6 OR JobStatus = 7";
                 try
                 {
-                    SqlDataReader rd = ExecuteReader(sql);
-                    while (rd.Read())
+                    using (SqlDataReader rd = ExecuteReader(sql))
                     {
-                        // COUNT(*) yields a single int row. The result is 0 when the service is
-                        // stopped or the query fails, the same as when nothing matches.
-                        totalCount = (int)rd["Count"];
+                        while (rd.Read())
+                        {
+                            // COUNT(*) yields a single int row. The result is 0 when the service is
+                            // stopped or the query fails, the same as when nothing matches.
+                            totalCount = (int)rd["Count"];
+                        }
                     }
                 }
                 catch (Exception e)
@@ -178,10 +193,12 @@ namespace LegacyRMDataSizeCalculate
   WHERE RadioStatus = 2 OR RadioStatus = 3";
                 try
                 {
-                    SqlDataReader rd = ExecuteReader(sql);
-                    while (rd.Read())
+                    using (SqlDataReader rd = ExecuteReader(sql))
                     {
-                        totalCount = (int)rd["Count"];
+                        while (rd.Read())
+                        {
+                            totalCount = (int)rd["Count"];
+                        }
                     }
                 }
                 catch (Exception e)
