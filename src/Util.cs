@@ -33,9 +33,11 @@ namespace LegacyRMDataSizeCalculate
                 RegistryKey registryKey = Registry.LocalMachine;
                 // Returns null when the key does not exist; the resulting exception is caught and
                 // logged below.
-                RegistryKey key = registryKey.OpenSubKey(SubRegPath, true);
-                key.DeleteValue(keyName);
-                key.Close();
+                using (RegistryKey key = registryKey.OpenSubKey(SubRegPath, true))
+                {
+                    key.DeleteValue(keyName);
+                    key.Close();
+                }
                 registryKey.Close();
             }
             catch (Exception e)
@@ -51,10 +53,12 @@ namespace LegacyRMDataSizeCalculate
             {
                 // Constructing the controller does not check the name; reading Status throws for
                 // an unknown service and yields false.
-                var service = new ServiceController(serviceName);
-                if (service != null && service.Status == ServiceControllerStatus.Running)
+                using (var service = new ServiceController(serviceName))
                 {
-                    running = true;
+                    if (service != null && service.Status == ServiceControllerStatus.Running)
+                    {
+                        running = true;
+                    }
                 }
             }
             catch (Exception e)
@@ -93,13 +97,12 @@ namespace LegacyRMDataSizeCalculate
                 return string.Empty;
             }
 
-            // The outer message has no line break after it, so it runs into the first inner
-            // message; later ones each end with a newline.
+            // Each inner message starts a line of its own after the message before it.
             StringBuilder sb = new StringBuilder(ex.Message);
             Exception innerEx = ex.InnerException;
             while (innerEx != null)
             {
-                sb.AppendLine(innerEx.Message);
+                sb.AppendLine().Append(innerEx.Message);
                 innerEx = innerEx.InnerException;
             }
             return sb.ToString();

@@ -11,7 +11,7 @@ namespace System.ServiceProcess
         Running = 4
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         public ServiceController(string name)
         {
@@ -31,6 +31,11 @@ namespace System.ServiceProcess
                 }
                 return ServiceControllerStatus.Running;
             }
+        }
+
+        // Holds no handle: the folders are read afresh on each call.
+        public void Dispose()
+        {
         }
 
         public static ServiceController[] GetServices()

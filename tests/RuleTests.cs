@@ -85,7 +85,7 @@ namespace LegacyRMDataSizeCalculate.Tests
         {
             Exception ex = new Exception("outer", new Exception("inner", new Exception("innermost")));
 
-            Assert.Equal("outerinner" + Environment.NewLine + "innermost" + Environment.NewLine, Util.GetExceptionMessageRecusive(ex));
+            Assert.Equal("outer" + Environment.NewLine + "inner" + Environment.NewLine + "innermost", Util.GetExceptionMessageRecusive(ex));
         }
     }
 }
