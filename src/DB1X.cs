@@ -65,8 +65,7 @@ namespace LegacyRMDataSizeCalculate
                 // closed here.
                 try
                 {
-                    SqlDataReader rd = cmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
-                    return rd;
+                    return cmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
                 }
                 catch
                 {
